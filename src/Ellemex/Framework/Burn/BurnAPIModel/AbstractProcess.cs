@@ -189,7 +189,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                         error = (BurnEngineProgress as ISimpleProgress).GetFinalError();
                     }
 
-                    parentContext.LastError.FinalResult = error;
+                    parentContext.LastError.FinalResult = (BurnError)error;
                     // Success means exactly NoError; any other engine result reports failure.
                     parentAction.ProcessFinished(parentContext.LastError.FinalResult == BurnError.NoError);
                 }
@@ -224,8 +224,12 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             if (BurnEngineProgress != null)
             {
                 // FinalReleaseComObject drops every runtime callable wrapper reference at once, so
-                // any other holder of this object can no longer use it afterwards.
-                Marshal.FinalReleaseComObject(BurnEngineProgress);
+                // any other holder of this object can no longer use it afterwards. Only a COM
+                // object has such a wrapper; a managed progress object is just dropped.
+                if (Marshal.IsComObject(BurnEngineProgress))
+                {
+                    Marshal.FinalReleaseComObject(BurnEngineProgress);
+                }
                 BurnEngineProgress = default(T);
             }
         }

@@ -18,15 +18,15 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		public DriveStatus GetDriveState()
 		{
 			// call burnengine
-			return this.AssosiatedBurnEngineDeviceHandle.GetDriveStatus();
+			return (DriveStatus)this.AssosiatedBurnEngineDeviceHandle.GetDriveStatus();
 		}
 		/// <summary>
 		/// Any engine result other than BURNAPI_NO_ERROR is reported as false, so the specific
 		/// error is lost.
 		/// </summary>
 		public override bool LockTray(bool _lock) {			
-			BurnAPILib.Error bapiResult = this.AssosiatedBurnEngineDeviceHandle.LockTray(_lock);
-			if (bapiResult == BurnAPILib.Error.BURNAPI_NO_ERROR){
+			BurnAPILib_BurnError bapiResult = this.AssosiatedBurnEngineDeviceHandle.LockTray(_lock);
+			if (bapiResult == BurnAPILib_BurnError.BurnAPI_NoError){
 				return true;
 			}
 			return false;

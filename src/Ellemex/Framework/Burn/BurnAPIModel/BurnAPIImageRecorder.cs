@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using BurnAPILib;
 using Ellemex.Framework.Burn.ViewModel;
 using Ellemex.Framework.Toolkit;
 

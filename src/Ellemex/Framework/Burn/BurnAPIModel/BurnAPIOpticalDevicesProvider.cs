@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Ellemex.Framework.Burn.ViewModel;
-using Ellemex.Framework.Burn.ViewModel.Disc;
 using Ellemex.Framework.Toolkit;
 using Ellemex.Framework.Toolkit.Helper;
 using Marshal = System.Runtime.InteropServices.Marshal;
@@ -528,7 +527,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             
 
             devices.firmwareRevision = device.GetFirmwareRev();
-            devices.currentDriveStatus = device.GetDriveStatus();
+            devices.currentDriveStatus = (DriveStatus)device.GetDriveStatus();
 
             // this is an CD-, DVD-, or BD-ROM device 
 
@@ -570,7 +569,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             }
 
             // A nonzero error means no date string is available, so the date is stored as null.
-            BurnError error = device.GetDriveCapabilityStr(
+            BurnError error = (BurnError)device.GetDriveCapabilityStr(
                 BurnAPILib.BurnAPIDriveCapability.BurnAPI_FirmwareRevisionString,out devices.firmwareRevisionDate);
             if (error != 0)
             {
@@ -634,7 +633,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                     this._updateDeviceInfosFinished.Set();
                     return;
                 }
-                status = devices[i].GetDriveStatus();
+                status = (DriveStatus)devices[i].GetDriveStatus();
                 while (status == DriveStatus.BUSY)
                 {
                     Thread.Sleep(1000);
@@ -645,7 +644,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                         this._updateDeviceInfosFinished.Set();
                         return;
                     }
-                    status = devices[i].GetDriveStatus(); 
+                    status = (DriveStatus)devices[i].GetDriveStatus(); 
                 }
                 deviceInfos.Add(GetDeviceInfos(devices[i]));
 
@@ -699,7 +698,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                             return;
                         }
 
-                        status = device.GetDriveStatus();
+                        status = (DriveStatus)device.GetDriveStatus();
                         while (status == DriveStatus.BUSY)
                         {
                             Thread.Sleep(1000);
@@ -711,7 +710,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                                 this._updateDeviceInfosFinished.Set();
                                 return;
                             }
-                            status = device.GetDriveStatus();
+                            status = (DriveStatus)device.GetDriveStatus();
                         }
 
                         deviceInfos.Add(GetDeviceInfos(device));
@@ -762,6 +761,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             opticalDevice.DriveLetter = devInfos.driveLetter;
             opticalDevice.MountPoint = devInfos.mountPoint;
             opticalDevice.SortIndex = devInfos.sortIndex;
+            opticalDevice.UniqueMountID = devInfos.uniqueMountID;
 
             opticalDevice.FirmwareRevision = devInfos.firmwareRevision;
             opticalDevice.FirmwareRevisionDate = devInfos.firmwareRevisionDate;
@@ -1116,7 +1116,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 
 
             
-            BurnAPILib.BurnAPISessionStatus sesionStat = BurnAPILib.BurnAPISessionStatus.BurnAPI_SessionStatus_Unknown;
+            BurnAPILib.BurnAPISessionStatus sesionStat = BurnAPILib.BurnAPISessionStatus.BurnAPI_SessionNoInfos;
             BurnAPILib.BurnAPIDiscStatus discStat;
 
             // determine what type of media is loaded in the drive

@@ -32,7 +32,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         {
         }
 
-        private InternalBurnStatus UpdateBurnState(BurnPhase apiBurnPhase)
+        private InternalBurnStatus UpdateBurnState(BurnAPILib_BurnPhase apiBurnPhase)
         {
             var burnEngineRecorderBufferState = new BurnContext.RecorderBufferState();
 
@@ -42,8 +42,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             // the UI thread.
             burnEngineBurnProgress = BurnEngineProgress;
 
-            burnStatus.currentBurnPhase = apiBurnPhase;
-            burnStatus.currentSubBurnPhase = burnEngineBurnProgress.GetCurrentSubBurnPhase();
+            burnStatus.currentBurnPhase = (BurnPhase)apiBurnPhase;
+            burnStatus.currentSubBurnPhase = (SubBurnPhase)burnEngineBurnProgress.GetCurrentSubBurnPhase();
 
             burnStatus.transferSpeed = (int)burnEngineBurnProgress.GetCurrentTransferSpeed();
             burnStatus.transferItem = burnEngineBurnProgress.GetCurrentTransferredItem();

@@ -633,9 +633,9 @@ internal sealed class BurnAction : ActionCommon, IAction, IDisposable, IActionIn
 									FinalErrorReport = "KM BurnAPIModel: capacity of erasable target disc is too low (thus no need to erase)\n\tsource sectors[" + sizeSector + "]\n\ttarget sectors[" + capacity + "]\nOriginal report for DiscNotEmpty:\n" + desc,
 									FinalResult = BurnError.InvalidDiskArea,
 								};
-								// InvalidDiskArea falls to the default case: the manager is
+								// InvalidDiskArea goes to the default case: the manager is
 								// stopped and the action fails.
-								goto case BurnError.InvalidDiskArea;
+								goto default;
 							}
 
 							((BurnAPIDevice) this.cachedTargetDevice).AssosiatedBurnEngineDeviceHandle.LockTray (true);

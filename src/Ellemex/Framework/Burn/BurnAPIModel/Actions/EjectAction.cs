@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Ellemex.Framework.Toolkit;
 using Ellemex.Framework.Burn.ViewModel;
-using Ellemex.Framework.Abstractions.Burn.BurnAPI;
 
 namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 {
@@ -112,7 +111,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
             {
                 Boolean bRetracted = true;
                 var device = cachedTargetDevice as BurnAPIDevice;
-                result = device.AssosiatedBurnEngineDeviceHandle.TrayMove (bRetracted);
+                result = (BurnError)device.AssosiatedBurnEngineDeviceHandle.TrayMove (bRetracted);
             }
             catch (Exception)
             {

@@ -2,7 +2,6 @@ using System;
 using Ellemex.Framework.Toolkit;
 using BurnAPILib;
 using Ellemex.Framework.Burn.ViewModel;
-using Ellemex.Framework.Abstractions.Burn.BurnAPI;
 
 namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 {

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using Ellemex.Framework.Burn.ViewModel;
+
+namespace Ellemex.Framework.Burn.BurnAPIModel
+{
+	/// <summary>
+	/// An audio CD over the engine's audio compilation; it fits CD media only.
+	/// </summary>
+	public class AudioCompilation : AbstractCompilation
+	{
+		internal AudioCompilation()
+			: base(new BurnAPILib.AudioCompilation())
+		{
+		}
+
+		public override HashSet<MediaType> SupportedMediaTypes
+		{
+			get
+			{
+				return new HashSet<MediaType> { MediaType.CD };
+			}
+		}
+
+		/// <summary>
+		/// @copydoc ICompilation.CanBurn()
+		/// </summary>
+		public override bool CanBurn(BurnContext context)
+		{
+			return context != null;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Ellemex.Framework.Burn.ViewModel
+{
+    public struct CDTextInformation
+    {
+        public string artist;
+        public string title;
+    }
+}

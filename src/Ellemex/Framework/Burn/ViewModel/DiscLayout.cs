@@ -1,0 +1,8 @@
+namespace Ellemex.Framework.Burn.ViewModel
+{
+    public struct DiscLayout
+    {
+        public int numSessions;
+        public int numTracks;
+    }
+}
