@@ -14,7 +14,7 @@ namespace Ellemex.Framework.Burn.ViewModel
         /// <summary>
         /// Track as the engine reports it; the engine's track type shares the TrackType values.
         /// </summary>
-        public Track(int startAddress, uint readableLength, uint overallLength, BurnAPILib.BurnAPITrackType type, int number, bool isVirtualized)
+        internal Track(int startAddress, uint readableLength, uint overallLength, BurnAPILib.BurnAPITrackType type, int number, bool isVirtualized)
             : this(startAddress, (int)readableLength, (int)overallLength, (TrackType)type, number, false)
         {
         }
