@@ -37,6 +37,23 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Tests
         }
 
         [Fact]
+        public void CopyCompilation_NeedsASourceDrive_AndFitsTheMediaOfItsDisc()
+        {
+            var copy = (CopyCompilation)new BurnAPICompilationFactory(null).CreateCopyCompilation();
+            var context = new BurnContext(new TestBurnModel());
+            Assert.False(copy.CanBurn(context));
+            Assert.Empty(copy.SupportedMediaTypes);
+
+            var source = new BurnAPIDevice { AssosiatedBurnEngineDeviceHandle = new FakeDrive() };
+            source.CurrentDiscInDrive = new Disc { CurrentMediaType = MediaType.DiskTypeDvdplus };
+            copy.SourceDrive = source;
+
+            Assert.True(copy.CanBurn(context));
+            Assert.False(copy.CanBurn(null));
+            Assert.Equal(MediaType.DiskTypeDvdplus, Assert.Single(copy.SupportedMediaTypes));
+        }
+
+        [Fact]
         public void ImageCompilation_ReadsTheLayoutOfItsImageFile()
         {
             using (var file = new TempImage(5 * SectorSize + 3))
