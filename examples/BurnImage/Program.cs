@@ -12,7 +12,9 @@ namespace BurnImage
     /// through the image recorder:
     ///   BurnImage.exe image.iso            burns image.iso to the first drive
     ///   BurnImage.exe image.iso copy.iso   writes image.iso through the image recorder to copy.iso
-    /// Needs Windows with the BurnAPI engine.
+    /// Needs Windows with the BurnAPI engine. The compilation is the stand-in engine's, so the drive
+    /// mode ends with its "cannot burn to an optical drive" report; the target-file mode copies
+    /// the image to the target file.
     /// </summary>
     static class Program
     {

@@ -3,12 +3,12 @@ namespace BurnAPILib
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-    [ComImport, Guid("BAC99D0A-E8DA-4A71-8947-2D542116A838"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    [ComImport, Guid("10D5D8E2-F7B4-4828-923A-80B7CA1B77E8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
     public interface FSSettingsISO9660 : IFSSettingsISO9660
     {
     }
 
-    [ComImport, Guid("C2400D92-D485-4F09-AB90-05EA1466A2C8"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    [ComImport, Guid("1F7632DD-A102-4BE5-BD7C-A04F41432EEA"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
     public interface FSSettingsUDF : IFSSettingsUDF
     {
     }
@@ -33,7 +33,7 @@ namespace BurnAPILib
         IOpticalDevice CreateOpticalDrive([MarshalAs(UnmanagedType.BStr), In] string driveLetter);
     }
 
-    [ComImport, Guid("1B0B0373-94D0-4889-8799-4DF92B164C87"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
+    [ComImport, Guid("46083F4E-A946-4D72-A296-FA82D6D4B3F5"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier]
     public interface FileSystemDetector : IFileSystemDetector
     {
     }
@@ -41,17 +41,17 @@ namespace BurnAPILib
     /// <summary>
     /// Creating this interface with new constructs the class named by CoClass.
     /// </summary>
-    [ComImport, Guid("58F3B647-07F8-4119-83A5-770FFF8C51CA"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(ImageCompilationClass))]
+    [ComImport, Guid("A08A398C-EFFD-4791-800F-F69A43F60324"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(ImageCompilationClass))]
     public interface ImageCompilation : IImageCompilation
     {
     }
 
-    [ComImport, Guid("5CFA4665-69FF-4D66-BA74-D7AD5FD5F16F"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(DataCompilationClass))]
+    [ComImport, Guid("3A99BC07-D6B6-4D79-A082-3798F9FC9BD3"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(DataCompilationClass))]
     public interface DataCompilation : IDataCompilation
     {
     }
 
-    [ComImport, Guid("4A301B13-D4A2-44EE-9A41-3B81B4AE81DD"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(CopyCompilationClass))]
+    [ComImport, Guid("777C6FB5-D813-4669-8DF1-644D74589CAC"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeIdentifier, CoClass(typeof(CopyCompilationClass))]
     public interface CopyCompilation : ICopyCompilation
     {
     }

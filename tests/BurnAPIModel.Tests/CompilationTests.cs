@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Ellemex.Framework.Burn.ViewModel;
@@ -28,7 +29,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Tests
 
             Assert.Same(recorder, image.temporaryImageRecorder);
             Assert.Equal(MediaType.AnyMedia, Assert.Single(data.SupportedMediaTypes));
-            Assert.Equal(MediaType.CD, Assert.Single(audio.SupportedMediaTypes));
+            Assert.Equal(new HashSet<MediaType> { MediaType.CD_R, MediaType.CD_RW }, audio.SupportedMediaTypes);
             var copyImage = Assert.IsType<ImageCompilation>(copy.temporaryImageCompilation);
             Assert.True(copyImage.ShallFinalize);
             Assert.False(copyImage.ShallSimulate);
@@ -45,12 +46,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Tests
             Assert.Empty(copy.SupportedMediaTypes);
 
             var source = new BurnAPIDevice { AssosiatedBurnEngineDeviceHandle = new FakeDrive() };
-            source.CurrentDiscInDrive = new Disc { CurrentMediaType = MediaType.DiskTypeDvdplus };
+            source.CurrentDiscInDrive = new Disc { CurrentMediaType = MediaType.DiskTypeDvdRom };
             copy.SourceDrive = source;
 
             Assert.True(copy.CanBurn(context));
             Assert.False(copy.CanBurn(null));
-            Assert.Equal(MediaType.DiskTypeDvdplus, Assert.Single(copy.SupportedMediaTypes));
+            Assert.Equal(new HashSet<MediaType> { MediaType.DiskTypeDvdplus, MediaType.DiskTypeDvdPlusRw, MediaType.DiskTypeDvdplusDl, MediaType.DiskTypeDvdminus,
+                MediaType.DiskTypeDvdminusRw, MediaType.DiskTypeDvdminusDl, MediaType.DiskTypeDvdRam }, copy.SupportedMediaTypes);
         }
 
         [Fact]

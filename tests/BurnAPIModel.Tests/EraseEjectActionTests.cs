@@ -92,9 +92,30 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Tests
                 rig.Erase.Start();
 
                 Assert.True(rig.Finished.IsSet);
+                Assert.Equal(BurnError.ActionInternalError, rig.Context.LastError.FinalResult);
                 Assert.False(rig.Context.ActionIsRunning);
                 Assert.False(rig.Context.IsAbortable);
                 Assert.True(rig.Erase.CanStart);
+            }
+        }
+
+        [Fact]
+        public void Context_DoesNotReportAnEarlierActionsError_ForTheNextAction()
+        {
+            using (var rig = new Rig())
+            {
+                FakeDrive drive = rig.UseDrive(DiscType.Rewritable);
+                drive.TrayMoveResult = BurnAPILib.BurnAPILib_BurnError.BurnAPI_TrayMoveError;
+                rig.Eject.Start();
+                rig.WaitForFinish();
+                Assert.Equal(BurnError.ErrorDriveFailure, rig.Context.LastError.FinalResult);
+
+                rig.Finished.Reset();
+                drive.EngineFails = true;
+                rig.Erase.Start();
+
+                Assert.True(rig.Finished.IsSet);
+                Assert.Equal(BurnError.ActionInternalError, rig.Context.LastError.FinalResult);
             }
         }
 

@@ -4,7 +4,7 @@ using Ellemex.Framework.Burn.ViewModel;
 namespace Ellemex.Framework.Burn.BurnAPIModel
 {
 	/// <summary>
-	/// An audio CD over the engine's audio compilation; it fits CD media only.
+	/// An audio CD over the engine's audio compilation; it fits writable CD media only.
 	/// </summary>
 	public class AudioCompilation : AbstractCompilation
 	{
@@ -17,7 +17,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		{
 			get
 			{
-				return new HashSet<MediaType> { MediaType.CD };
+				return new HashSet<MediaType> { MediaType.CD_R, MediaType.CD_RW };
 			}
 		}
 

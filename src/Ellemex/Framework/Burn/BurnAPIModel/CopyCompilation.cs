@@ -74,7 +74,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 		}
 
 		/// <summary>
-		/// The copy fits the media type of the source disc; nothing while no disc is read.
+		/// The copy fits the writable media types of the source disc's family (CD, DVD or BD, by
+		/// the hundreds of its media type); nothing while no disc is read.
 		/// </summary>
 		public override HashSet<MediaType> SupportedMediaTypes
 		{
@@ -83,7 +84,19 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 				var supportedMediaTypes = new HashSet<MediaType>();
 				if (this._sourceDrive != null && this._sourceDrive.CurrentDiscInDrive != null)
 				{
-					supportedMediaTypes.Add(this._sourceDrive.CurrentDiscInDrive.CurrentMediaType);
+					switch ((int)this._sourceDrive.CurrentDiscInDrive.CurrentMediaType / 100)
+					{
+						case 1:
+							supportedMediaTypes.UnionWith(new[] { MediaType.CD_R, MediaType.CD_RW });
+							break;
+						case 2:
+							supportedMediaTypes.UnionWith(new[] { MediaType.DiskTypeDvdplus, MediaType.DiskTypeDvdPlusRw, MediaType.DiskTypeDvdplusDl,
+								MediaType.DiskTypeDvdminus, MediaType.DiskTypeDvdminusRw, MediaType.DiskTypeDvdminusDl, MediaType.DiskTypeDvdRam });
+							break;
+						case 3:
+							supportedMediaTypes.UnionWith(new[] { MediaType.DiskTypeBdR, MediaType.DiskTypeBdRe });
+							break;
+					}
 				}
 				return supportedMediaTypes;
 			}

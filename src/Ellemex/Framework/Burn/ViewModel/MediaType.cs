@@ -3,7 +3,8 @@ namespace Ellemex.Framework.Burn.ViewModel
     /// <summary>
     /// Physical media types and media families. The single types are cast from the engine's
     /// BurnAPIMediaType, so they share its values: 100s are CD, 200s DVD and 300s BD. The families
-    /// (400s for DVD groups, 900s for CD, BD and any media) never come from the engine.
+    /// never come from the engine: the 400s are what a wait for a disc accepts by family (the DVD
+    /// groups, and AnyMedia, 403, for any disc), the 900s name CD, BD, DVD and data media.
     /// </summary>
     public enum MediaType
     {
@@ -43,7 +44,7 @@ namespace Ellemex.Framework.Burn.ViewModel
 
         DVDMinus = 401,
         DVDPlus = 402,
-        DVD = 403,
+        AnyMedia = 403,
         DVDDouble = 404,
         DVDDoubleMinus = 405,
 
@@ -53,7 +54,7 @@ namespace Ellemex.Framework.Burn.ViewModel
 
         CD = 900,
         BD = 901,
-        AnyMedia = 902,
+        DVD = 902,
         DataMedia = 903
     }
 }
