@@ -83,6 +83,22 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Tests
         }
 
         [Fact]
+        public void Erase_DisposedWhileRunning_StillEndsTheContextsAction()
+        {
+            using (var rig = new Rig())
+            {
+                rig.UseDrive(DiscType.Rewritable);
+                rig.Erase.Start();
+
+                ((IDisposable)rig.Erase).Dispose();
+                rig.WaitForFinish();
+
+                Assert.Equal(BurnError.UserCancelled, rig.Context.LastError.FinalResult);
+                Assert.False(rig.Context.ActionIsRunning);
+            }
+        }
+
+        [Fact]
         public void Erase_FailsThroughTheContext_WhenTheEngineCannotStartIt()
         {
             using (var rig = new Rig())

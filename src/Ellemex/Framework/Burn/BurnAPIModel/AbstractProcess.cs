@@ -195,6 +195,12 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                 }
                 Logger.Debug("BurnProcess.BurnProcessCompleted", "BurnProcess completed!");
             }
+
+            // A Dispose during the poll left the engine's object for this point.
+            if (_disposed)
+            {
+                ReleaseManagedResources();
+            }
         }
 
         #region IDisposable Member
@@ -205,7 +211,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 
         /// <summary>
         /// Order matters: polling is cancelled and the engine aborted first, then the worker
-        /// disposed, and the COM object released last so no poll still uses it.
+        /// disposed, and the COM object released last. A poll that still runs keeps the object,
+        /// which ProcessCompleted releases once the poll has ended.
         /// </summary>
         private void ReleaseManagedResources()
         {
@@ -221,7 +228,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             }
             
             // Finally cleanup by deleting the COM object code
-            if (BurnEngineProgress != null)
+            if (BurnEngineProgress != null && !workerThread.IsBusy)
             {
                 // FinalReleaseComObject drops every runtime callable wrapper reference at once, so
                 // any other holder of this object can no longer use it afterwards. Only a COM

@@ -20,7 +20,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             }
 
             // A new worker is made on each call, so IsBusy is always false here and the image is
-            // always read; a worker made by an earlier call is not disposed and keeps running.
+            // always read; a worker made by an earlier call is cancelled and disposed, and its
+            // result is ignored.
+            if (_updateVirtualDiscThread != null)
+            {
+                _updateVirtualDiscThread.CancelAsync();
+                _updateVirtualDiscThread.Dispose();
+            }
             _updateVirtualDiscThread = new BackgroundWorker();
             _updateVirtualDiscThread.WorkerSupportsCancellation = true;
             _updateVirtualDiscThread.WorkerReportsProgress = false;
@@ -67,6 +73,11 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 
         private void UpdateVirtualDiscCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // Only the latest mount's read may set the disc.
+            if (sender != _updateVirtualDiscThread)
+            {
+                return;
+            }
             if (e.Cancelled)
             {
                 DiscRecognitionStatus = DiscRecognitionStatus.Error;
@@ -102,8 +113,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         }
 
         /// <summary>
-        /// Only CD-type media, plus BDRE, with one or two sessions can count as audio; anything
-        /// else returns false without reading tracks.
+        /// Only CD-type media, the single CD types or the CD family, with one or two sessions can
+        /// count as audio; anything else returns false without reading tracks.
         /// </summary>
         private static bool IsAudioCD(ImageCompilation imageComp, Disc.DiscInfos virtualDiscInfos)
         {
@@ -113,7 +124,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             if ((virtualDiscInfos.currentMediaType == MediaType.CDROM
                 || virtualDiscInfos.currentMediaType == MediaType.CDR
                 || virtualDiscInfos.currentMediaType == MediaType.CDRW
-                || virtualDiscInfos.currentMediaType == MediaType.BDRE) &&
+                || virtualDiscInfos.currentMediaType == MediaType.CD) &&
                 (virtualDiscInfos.discLayout.numSessions == 1
                 || virtualDiscInfos.discLayout.numSessions == 2))
             {

@@ -293,20 +293,27 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         /// <summary>
         /// Drive states are queried on the calling thread and applied on the dispatcher, because
         /// CurrentDriveStatus is read there. A device without a snapshot entry keeps its previous
-        /// status.
+        /// status, also when the dispatcher changes the list during the query, which ends it.
         /// </summary>
         internal void UpdateCriticalDeviceInfos()
         {
             lock (BurnAPIOpticalDevicesProvider.syncObject)
             {
                 this.driveToState.Clear();
-                foreach (OpticalDevice device in this)
+                try
                 {
-                    BurnAPIDevice burnDevice = device as BurnAPIDevice;
-                    if (burnDevice != null)
+                    foreach (OpticalDevice device in this)
                     {
-                        this.driveToState[device] = burnDevice.GetDriveState();
+                        BurnAPIDevice burnDevice = device as BurnAPIDevice;
+                        if (burnDevice != null)
+                        {
+                            this.driveToState[device] = burnDevice.GetDriveState();
+                        }
                     }
+                }
+                catch (InvalidOperationException)
+                {
+                    // the dispatcher changed the list; the next poll reads it again
                 }
             }
             this.localDispatcher.BeginInvoke((Action)(() =>
@@ -596,47 +603,38 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
         // Background thread function called by deviceUpdateThread
         private void UpdateDeviceList(object sender, DoWorkEventArgs e)
         {
-            BackgroundWorker worker = sender as BackgroundWorker;
-            BurnAPILib.IOpticalDevice[] devices = null;
-            DriveStatus status = DriveStatus.UNRECOGNIZED;
-            List<BurnAPIDevice.DeviceInfos> deviceInfos = null; 
-
             try
             {
-                devices = this._opticalDevEnumerator.GetOpticalDrives();
-            }
-            catch (System.Runtime.InteropServices.COMException)
-            {
-                Logger.Error("BurnAPIOpticalDevicesProvider.UpdateDeviceList", "COM Error when calling GetOpticalDrives on BurnAPI");
-                e.Cancel = true;
-                e.Result = null;
-                this._updateDeviceInfosFinished.Set();
-                return;
-            }
+                BackgroundWorker worker = sender as BackgroundWorker;
+                BurnAPILib.IOpticalDevice[] devices = null;
+                DriveStatus status = DriveStatus.UNRECOGNIZED;
+                List<BurnAPIDevice.DeviceInfos> deviceInfos = null; 
 
-            if (devices == null)
-            {
-                e.Cancel = true;
-                e.Result = null;
-                this._updateDeviceInfosFinished.Set();
-                return;
-            }
+                try
+                {
+                    devices = this._opticalDevEnumerator.GetOpticalDrives();
+                }
+                catch (System.Runtime.InteropServices.COMException)
+                {
+                    Logger.Error("BurnAPIOpticalDevicesProvider.UpdateDeviceList", "COM Error when calling GetOpticalDrives on BurnAPI");
+                    e.Cancel = true;
+                    e.Result = null;
+                    this._updateDeviceInfosFinished.Set();
+                    return;
+                }
 
-            deviceInfos = new List<BurnAPIDevice.DeviceInfos>();
-
-            for (int i = 0; i < devices.Length; ++i)
-            {
-                if (worker.CancellationPending)
+                if (devices == null)
                 {
                     e.Cancel = true;
                     e.Result = null;
                     this._updateDeviceInfosFinished.Set();
                     return;
                 }
-                status = (DriveStatus)devices[i].GetDriveStatus();
-                while (status == DriveStatus.BUSY)
+
+                deviceInfos = new List<BurnAPIDevice.DeviceInfos>();
+
+                for (int i = 0; i < devices.Length; ++i)
                 {
-                    Thread.Sleep(1000);
                     if (worker.CancellationPending)
                     {
                         e.Cancel = true;
@@ -644,102 +642,129 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
                         this._updateDeviceInfosFinished.Set();
                         return;
                     }
-                    status = (DriveStatus)devices[i].GetDriveStatus(); 
-                }
-                deviceInfos.Add(GetDeviceInfos(devices[i]));
-
-            }
-
-            UpdateDeviceResults results = new UpdateDeviceResults();
-            results.DeviceList = deviceInfos;
-            results.Mode = DeviceListUpdateMode.FullUpdate;
-            e.Result = results;
-            this._updateDeviceInfosFinished.Set();
-            return;
-        }
-
-
-        // Background thread function called by deviceUpdateThread
-        private void IncrementalUpdateDeviceList(object sender, DoWorkEventArgs e)
-        {
-            BackgroundWorker worker = sender as BackgroundWorker;
-            DeviceChangedHandlerArgs deviceArgs = e.Argument as DeviceChangedHandlerArgs;
-
-            DriveStatus status = DriveStatus.UNRECOGNIZED;
-            List<BurnAPIDevice.DeviceInfos> deviceInfos = new List<BurnAPIDevice.DeviceInfos>();
-            // the results struct will be created and filled in any case
-            UpdateDeviceResults results = new UpdateDeviceResults();
-
-            if (worker.CancellationPending)
-            {
-                e.Cancel = true;
-                e.Result = null;
-                this._updateDeviceInfosFinished.Set();
-                return;
-            }
-
-            // FullUpdate never reaches this method, because TriggerUpdateDeviceList only attaches
-            // it for Added and Removed.
-            switch (deviceArgs.Mode)
-            {
-                case DeviceListUpdateMode.Added:
-                    try
+                    status = (DriveStatus)devices[i].GetDriveStatus();
+                    while (status == DriveStatus.BUSY)
                     {
-                        
-                        BurnAPILib.IOpticalDevice device =
-                            this._opticalDevEnumerator.CreateOpticalDrive(deviceArgs.ChangedDriveLetter.ToString());
-
-                        // if the created device is NULL it is not a vlid cd, dvd, or bd rom device
-                        if (device == null)
+                        Thread.Sleep(1000);
+                        if (worker.CancellationPending)
                         {
                             e.Cancel = true;
                             e.Result = null;
                             this._updateDeviceInfosFinished.Set();
                             return;
                         }
+                        status = (DriveStatus)devices[i].GetDriveStatus(); 
+                    }
+                    deviceInfos.Add(GetDeviceInfos(devices[i]));
 
-                        status = (DriveStatus)device.GetDriveStatus();
-                        while (status == DriveStatus.BUSY)
+                }
+
+                UpdateDeviceResults results = new UpdateDeviceResults();
+                results.DeviceList = deviceInfos;
+                results.Mode = DeviceListUpdateMode.FullUpdate;
+                e.Result = results;
+                this._updateDeviceInfosFinished.Set();
+                return;
+            }
+            catch (Exception)
+            {
+                // an exception ends the worker too, so it also sets the event
+                this._updateDeviceInfosFinished.Set();
+                throw;
+            }
+        }
+
+
+        // Background thread function called by deviceUpdateThread
+        private void IncrementalUpdateDeviceList(object sender, DoWorkEventArgs e)
+        {
+            try
+            {
+                BackgroundWorker worker = sender as BackgroundWorker;
+                DeviceChangedHandlerArgs deviceArgs = e.Argument as DeviceChangedHandlerArgs;
+
+                DriveStatus status = DriveStatus.UNRECOGNIZED;
+                List<BurnAPIDevice.DeviceInfos> deviceInfos = new List<BurnAPIDevice.DeviceInfos>();
+                // the results struct will be created and filled in any case
+                UpdateDeviceResults results = new UpdateDeviceResults();
+
+                if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    e.Result = null;
+                    this._updateDeviceInfosFinished.Set();
+                    return;
+                }
+
+                // FullUpdate never reaches this method, because TriggerUpdateDeviceList only attaches
+                // it for Added and Removed.
+                switch (deviceArgs.Mode)
+                {
+                    case DeviceListUpdateMode.Added:
+                        try
                         {
-                            Thread.Sleep(1000);
+                        
+                            BurnAPILib.IOpticalDevice device =
+                                this._opticalDevEnumerator.CreateOpticalDrive(deviceArgs.ChangedDriveLetter.ToString());
 
-                            if (worker.CancellationPending)
+                            // if the created device is NULL it is not a vlid cd, dvd, or bd rom device
+                            if (device == null)
                             {
                                 e.Cancel = true;
                                 e.Result = null;
                                 this._updateDeviceInfosFinished.Set();
                                 return;
                             }
+
                             status = (DriveStatus)device.GetDriveStatus();
+                            while (status == DriveStatus.BUSY)
+                            {
+                                Thread.Sleep(1000);
+
+                                if (worker.CancellationPending)
+                                {
+                                    e.Cancel = true;
+                                    e.Result = null;
+                                    this._updateDeviceInfosFinished.Set();
+                                    return;
+                                }
+                                status = (DriveStatus)device.GetDriveStatus();
+                            }
+
+                            deviceInfos.Add(GetDeviceInfos(device));
                         }
+                        catch (System.Runtime.InteropServices.COMException)
+                        {
+                            Logger.Warn("BurnAPIOpticalDevicesProvider.IncrementalUpdateDeviceList",
+                                "The newly arrived drive was not recognized as an optical device!");
+                            e.Cancel = true;
+                            e.Result = null;
+                            this._updateDeviceInfosFinished.Set();
+                            return;
+                        }
+                        break;
+                    case DeviceListUpdateMode.Removed:
+                        BurnAPIDevice.DeviceInfos changedDevice;
+                        changedDevice = new BurnAPIDevice.DeviceInfos();
+                        changedDevice.driveLetter = deviceArgs.ChangedDriveLetter;
+                        changedDevice.uniqueMountID = deviceArgs.ChangedDriveLetter.ToString()+":\\";
 
-                        deviceInfos.Add(GetDeviceInfos(device));
-                    }
-                    catch (System.Runtime.InteropServices.COMException)
-                    {
-                        Logger.Warn("BurnAPIOpticalDevicesProvider.IncrementalUpdateDeviceList",
-                            "The newly arrived drive was not recognized as an optical device!");
-                        e.Cancel = true;
-                        e.Result = null;
-                        this._updateDeviceInfosFinished.Set();
-                        return;
-                    }
-                    break;
-                case DeviceListUpdateMode.Removed:
-                    BurnAPIDevice.DeviceInfos changedDevice;
-                    changedDevice = new BurnAPIDevice.DeviceInfos();
-                    changedDevice.driveLetter = deviceArgs.ChangedDriveLetter;
-                    changedDevice.uniqueMountID = deviceArgs.ChangedDriveLetter.ToString()+":\\";
+                        deviceInfos.Add(changedDevice);
+                        break;
+                }
 
-                    deviceInfos.Add(changedDevice);
-                    break;
+                results.DeviceList = deviceInfos;
+                results.Mode = deviceArgs.Mode;
+                e.Result = results;
+                this._updateDeviceInfosFinished.Set();
+                return;
             }
-
-            results.DeviceList = deviceInfos;
-            results.Mode = deviceArgs.Mode;
-            e.Result = results;
-            this._updateDeviceInfosFinished.Set();
-            return;
+            catch (Exception)
+            {
+                // an exception ends the worker too, so it also sets the event
+                this._updateDeviceInfosFinished.Set();
+                throw;
+            }
         }
 
         /// <summary>

@@ -44,6 +44,13 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
             ref SHFILEINFO sfi,
             uint cbFileInfo,
             uint uFlags);
+
+        /// <summary>
+        /// Frees an icon handle, such as the one SHGetFileInfo hands back with SHGFI_ICON.
+        /// </summary>
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool DestroyIcon(IntPtr hIcon);
         #endregion
     }
 }

@@ -66,6 +66,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel
 
             //freeze the bitmapsource, for better performance (http://msdn.microsoft.com/en-us/library/system.windows.media.imaging.bitmapsource.freeze.aspx)
             icon.Freeze();
+            // The bitmap holds its own copy, so the shell's icon handle is freed here.
+            NativeMethods.DestroyIcon(fileInfo.hIcon);
 
             // szTypeName holds the type name as the shell shows it, because SHGFI_TYPENAME was
             // requested.

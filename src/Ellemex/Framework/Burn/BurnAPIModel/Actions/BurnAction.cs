@@ -63,8 +63,7 @@ internal sealed class BurnAction : ActionCommon, IAction, IDisposable, IActionIn
 
 	/// <summary>
 	/// Runs count burns. A count of 1 goes through Start. Any other count is treated as a multi
-	/// copy, so a count of 0 decrements to 0 and adds no extra iterations. It still queues one full
-	/// copy.
+	/// copy, so a count of 0 adds no extra iterations. It still queues one full copy.
 	/// </summary>
 	public override void StartMultiBurning (uint count)
 	{
@@ -149,9 +148,9 @@ internal sealed class BurnAction : ActionCommon, IAction, IDisposable, IActionIn
 
 			_multiActionManager.AddWorkItem (burn2);
 
-			// Pre-decrement means count=3 adds two more wait/burn2 pairs. Together with the first
-			// burn2 that makes three discs from one temporary image.
-			while (0 < --count)
+			// Each count above 1 adds one more wait/burn2 pair: count=3 adds two. Together with the
+			// first burn2 that makes three discs from one temporary image.
+			while (1 < count--)
 			{
 				this._multiActionManager.AddWorkItemMultiBurn(waitForDisc);
 				this._multiActionManager.AddWorkItemMultiBurn(burn2);
@@ -585,7 +584,9 @@ internal sealed class BurnAction : ActionCommon, IAction, IDisposable, IActionIn
 						if (BurnError.NoMediumPresent == this.burnContext.LastError.FinalResult)
 						{
 							var mediaInfo = new BurnContext.WaitForMediaInfo ();
-							mediaInfo.DetectedMediaType = this.cachedTargetDevice.CurrentDiscInDrive.CurrentMediaType;
+							mediaInfo.DetectedMediaType = this.cachedTargetDevice.CurrentDiscInDrive == null
+								? MediaType.NoMedia
+								: this.cachedTargetDevice.CurrentDiscInDrive.CurrentMediaType;
 							mediaInfo.ExpectedMediaTypes = this._cachedCompilation.SupportedMediaTypes;
 							mediaInfo.ReasonForWait = this.burnContext.LastError.FinalResult;
 							object returnVal = mediaInfo;
@@ -607,13 +608,13 @@ internal sealed class BurnAction : ActionCommon, IAction, IDisposable, IActionIn
 				case BurnError.DiscNotEmpty:
 				{
 					var dataCompilation = this._cachedCompilation as IDataCompilation;
-					// Erasing is offered only when the compilation will not append a session.
-					// Multisession data compilations fall through with no work item and end as
-					// failed.
+					// Erasing is offered only when the compilation will not append a session, and
+					// only for an erasable disc in the drive. Otherwise no work item is built and
+					// the action ends as failed.
 					if (dataCompilation == null || dataCompilation.IsMultiSession == false)
 					{
 						var mediaType = cachedTargetDevice.CurrentDiscInDrive;
-						if (mediaType == null || mediaType.IsEraseable == true)
+						if (mediaType != null && mediaType.IsEraseable == true)
 						{
 							Int32 sizeSector = 0;
 							this._cachedCompilation.GetSize (out sizeSector);

@@ -34,8 +34,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
 
         private MediaType _currentlyInsertedMediaType;
         /// <summary>
-        /// Guards both queues. The worker holds it while it moves a multi-burn pair, including
-        /// during the disc-ready wait.
+        /// Guards both queues. The worker holds it while it moves a multi-burn pair, but not
+        /// during the disc-ready wait, which needs the dispatcher.
         /// </summary>
         private Object _syncWorkItemsAccess;
 
@@ -203,6 +203,12 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
             // copies run and one item stays queued.
             while (! _inShutDownMode && (itemCount != 0 || multiItemCount >= 2))
             {
+                // The wait runs outside the lock: it calls the dispatcher, whose thread may be
+                // waiting for the lock in AddWorkItem.
+                if (itemCount == 0)
+                {
+                    WaitForDiscRecognitionStatus (DiscRecognitionStatus.Ready); // Wait for eject to be done and disc is available
+                }
                 lock (_syncWorkItemsAccess)
                 {
                     if (_workItems.Count > 0)
@@ -211,9 +217,6 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
                     }
                     else if (2 <= _workItemsMultiBurn.Count)
                     {
-                        // The lock is held during this wait, so other callers of AddWorkItem block
-                        // for up to about 10 seconds.
-                        WaitForDiscRecognitionStatus (DiscRecognitionStatus.Ready); // Wait for eject to be done and disc is available
                         var erase = _workItemsMultiBurn.Dequeue();
                         var burn = _workItemsMultiBurn.Dequeue();
                         // AddWorkItem takes the same lock again. Monitor locks are reentrant on
@@ -350,6 +353,10 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
             // Cleared so the next Start creates a fresh thread.
             _workItemProcessor = null;
             ManagerState = System.Threading.ThreadState.Stopped;
+            if (_isDisposing)
+            {
+                _phaseFinished.Close();
+            }
         }
 
         /// <summary>
@@ -428,6 +435,7 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
                     // For now the use of this command is not supported, so a fallback to eject command needed
                     Logger.Error ("MultiActionManager.PhaseFinishedHandler", "ActionId.EjectAndWaitForDisc --> no media type specified to wait for!");
                     _phaseFinished.Set ();
+                    return;
                 }
 
                 // DetectedMediaType here is the value set when the item started, not a value read
@@ -636,7 +644,8 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
         private void ReleaseManagedResources()
         {
             // Applies only while the worker exists. It marks shutdown and disposal so the worker
-            // skips the context restore, then releases its WaitOne.
+            // skips the context restore, then releases its WaitOne; the worker closes the event
+            // when it ends.
             if (_workItemProcessor != null)
             {
                 _inShutDownMode = true;
@@ -647,7 +656,10 @@ namespace Ellemex.Framework.Burn.BurnAPIModel.Actions
             {
                 _mediaWatch.RemoveValueChanged (BurnContext.TargetDevice, MediaChange);
             }
-            _phaseFinished.Close();
+            if (!_isDisposing)
+            {
+                _phaseFinished.Close();
+            }
         }
 
         public void Dispose()
